@@ -1,0 +1,6 @@
+namespace BinanceBOT
+{
+    public class App : System.Windows.Application
+    {
+    }
+}
