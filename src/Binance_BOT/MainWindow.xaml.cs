@@ -4,7 +4,6 @@ using Binance.Net.Clients;
 using Binance.Net.Objects;
 using System.Linq;
 using System.Threading;
-using CryptoExchange.Net.Sockets;
 using Binance.Net.Enums;
 using Binance.Net.Objects.Models.Spot;
 using System.ComponentModel;
@@ -148,7 +147,7 @@ namespace BinanceBOT
             using BinanceClient connect = new BinanceClient();
             Task<WebCallResult<long>> ping = connect.SpotApi.ExchangeData.PingAsync();
             while (!ping.IsCompleted && !ping.IsFaulted) { Wait(500); }
-            if (ping.IsCompleted) { LabelChange("Successful!"); } else { LabelChange("Error!"); };
+            if (ping.Result.Success) { LabelChange("Successful!"); } else { LabelChange("Error!"); };
         }
 
         private void LabelChange(string label)
@@ -192,7 +191,7 @@ namespace BinanceBOT
                 try { binancebalance = binanceClient.SpotApi.Account.GetAccountInfoAsync(); }
                 catch (Exception) { if (binancebalance != null) { Dispatcher.Invoke(() => Errors.Content = binancebalance.Result.Error.Message); } }
                 while (!binancebalance.IsCompleted && !binancebalance.IsFaulted) { Wait(500); }
-                if (!binancebalance.IsCompleted) { MessageBox.Show("No correct API keys!"); return; }
+                if (!binancebalance.Result.Success) { MessageBox.Show("No correct API keys!"); return; }
             } while (!binancebalance.IsCompleted);
             int n = binancebalance.Result.Data.Balances.Count();
             Asset.Items.Clear(); Coin.Items.Clear(); balance = new BinanceBalance[n];
@@ -367,11 +366,11 @@ namespace BinanceBOT
                 {
                     if (info.Result.Data.Symbols.ElementAt(i).Name == symbolTrade)
                     {
-                        BinanceSymbolLotSizeFilter a = (BinanceSymbolLotSizeFilter)info.Result.Data.Symbols.ElementAt(i).Filters.ElementAt(1);
+                        BinanceSymbolLotSizeFilter a = info.Result.Data.Symbols.ElementAt(i).Filters.OfType<BinanceSymbolLotSizeFilter>().First();
                         assetDecimal = GetDecimals(a.StepSize);
-                        BinanceSymbolMinNotionalFilter b = (BinanceSymbolMinNotionalFilter)info.Result.Data.Symbols.ElementAt(i).Filters.ElementAt(2);
+                        BinanceSymbolMinNotionalFilter b = info.Result.Data.Symbols.ElementAt(i).Filters.OfType<BinanceSymbolMinNotionalFilter>().First();
                         minNotional = b.MinNotional;
-                        BinanceSymbolPriceFilter d = (BinanceSymbolPriceFilter)info.Result.Data.Symbols.ElementAt(i).Filters.ElementAt(0);
+                        BinanceSymbolPriceFilter d = info.Result.Data.Symbols.ElementAt(i).Filters.OfType<BinanceSymbolPriceFilter>().First();
                         priceDecimal = GetDecimals(d.TickSize);
                         i = n;
                     }
@@ -435,13 +434,13 @@ namespace BinanceBOT
             {
                 if (info.Result.Data.Symbols.ElementAt(i).Name == symbolTrade)
                 {
-                    BinanceSymbolLotSizeFilter a = (BinanceSymbolLotSizeFilter)info.Result.Data.Symbols.ElementAt(i).Filters.ElementAt(1);
+                    BinanceSymbolLotSizeFilter a = info.Result.Data.Symbols.ElementAt(i).Filters.OfType<BinanceSymbolLotSizeFilter>().First();
                     assetDecimal = GetDecimals(a.StepSize);
 
-                    BinanceSymbolMinNotionalFilter b = (BinanceSymbolMinNotionalFilter)info.Result.Data.Symbols.ElementAt(i).Filters.ElementAt(2);
+                    BinanceSymbolMinNotionalFilter b = info.Result.Data.Symbols.ElementAt(i).Filters.OfType<BinanceSymbolMinNotionalFilter>().First();
                     minNotional = b.MinNotional;
 
-                    BinanceSymbolPriceFilter c = (BinanceSymbolPriceFilter)info.Result.Data.Symbols.ElementAt(i).Filters.ElementAt(0);
+                    BinanceSymbolPriceFilter c = info.Result.Data.Symbols.ElementAt(i).Filters.OfType<BinanceSymbolPriceFilter>().First();
                     priceDecimal = GetDecimals(c.TickSize);
 
                     i = n;
