@@ -122,7 +122,7 @@ namespace BinanceBOT
                 try
                 {
                     while (!actualPrice.IsCompleted && !actualPrice.IsFaulted) { Wait(500); }
-                    if (!actualPrice.IsCompleted) { Dispatcher.Invoke(() => Errors.Content = actualPrice.Result.Error.Message); }
+                    if (!actualPrice.Result.Success) { Dispatcher.Invoke(() => Errors.Content = actualPrice.Result.Error.Message); return; }
                 }
                 catch (Exception er) { Dispatcher.Invoke(() => Errors.Content = er.Message); }
                 Wait(3000);
@@ -343,7 +343,7 @@ namespace BinanceBOT
                         while (!actualPrice.IsCompleted && !actualPrice.IsFaulted) { Wait(500); }
                     }
                     catch (Exception ex) { Dispatcher.Invoke(() => Errors.Content = ex.Message); }
-                } while (!actualPrice.IsCompleted);
+                } while (!actualPrice.Result.Success);
 
                 amountP = amountPF + coinP / actualPrice.Result.Data.BestAskPrice;
                 if (!startPriceBool) startPrice = actualPrice.Result.Data.BestAskPrice; 
@@ -360,7 +360,7 @@ namespace BinanceBOT
                         while (!info.IsCompleted && !info.IsFaulted) { Wait(500); }
                     }
                     catch (Exception ex) { Dispatcher.Invoke(() => Errors.Content = ex.Message); }
-                } while (!info.IsCompleted);
+                } while (!info.Result.Success);
                 int n = info.Result.Data.Symbols.Count();
                 for (int i = 0; i < n; i++)
                 {
@@ -398,7 +398,7 @@ namespace BinanceBOT
                             while (!actualPrice.IsCompleted && !actualPrice.IsFaulted) { Wait(500); }
                         }
                         catch (Exception ex) { Dispatcher.Invoke(() => Errors.Content = ex.Message); }
-                    } while (!actualPrice.IsCompleted);
+                    } while (!actualPrice.Result.Success);
 
                     NakupCiProdej(actualPrice.Result.Data.BestBidPrice, actualPrice.Result.Data.BestAskPrice); 
 
@@ -409,6 +409,8 @@ namespace BinanceBOT
                         if (allowRecalculate) { amountP = amountPF + coinP / actualPrice.Result.Data.BestAskPrice; }
                     }
                 }
+                if (buyID != 0) binanceClient.SpotApi.Trading.CancelOrderAsync(symbolTrade, buyID);
+                if (sellID != 0) binanceClient.SpotApi.Trading.CancelOrderAsync(symbolTrade, sellID);
             };
             _worker.RunWorkerAsync(); 
         }
@@ -428,7 +430,7 @@ namespace BinanceBOT
                     while (!info.IsCompleted && !info.IsFaulted) { Wait(500); }
                 }
                 catch (Exception ex) { Dispatcher.Invoke(() => Errors.Content = ex.Message); }
-            } while (!info.IsCompleted);
+            } while (!info.Result.Success);
             int n = info.Result.Data.Symbols.Count();
             for (int i = 0; i < n; i++)
             {
@@ -578,14 +580,14 @@ namespace BinanceBOT
                     Task<WebCallResult<BinancePlacedOrder>> currentSell = binanceClient.SpotApi.Trading.PlaceOrderAsync(symbolTrade, OrderSide.Sell, SpotOrderType.Limit, quantity: amount, price: price, timeInForce: TimeInForce.GoodTillCanceled, orderResponseType: OrderResponseType.Full);
                     while (!currentSell.IsCompleted && !currentSell.IsFaulted) { Wait(500); }
                     repeat = currentSell.IsCompleted;
-                    if (currentSell.IsCompleted)
+                    if (currentSell.Result.Success)
                     {
                         sellID = currentSell.Result.Data.Id;
                         UpgradeFree();
                         Dispatcher.Invoke(() => CAsk.Content = price.ToString(priceDecimal == 0 ? "N1" : "N" + priceDecimal) + " " + assetTrade + "/" + coinTrade);
                         Dispatcher.Invoke(() => Quantity.Content = amount + " " + assetTrade);
                     }
-                    else { Dispatcher.Invoke(() => Errors.Content = currentSell.Result.Error.Message); repeat = true; }
+                    else { Dispatcher.Invoke(() => Errors.Content = currentSell.Result.Error.Message); sellID = 0; repeat = true; }
                 }
                 catch (Exception ex) { Dispatcher.Invoke(() => Errors.Content = ex.Message); }
             } while (!repeat);
@@ -600,14 +602,14 @@ namespace BinanceBOT
                     Task<WebCallResult<BinancePlacedOrder>> currentBuy = binanceClient.SpotApi.Trading.PlaceOrderAsync(symbolTrade, OrderSide.Buy, SpotOrderType.Limit, quantity: amount, price: price, timeInForce: TimeInForce.GoodTillCanceled, orderResponseType: OrderResponseType.Full);
                     while (!currentBuy.IsCompleted && !currentBuy.IsFaulted) { Wait(500); }
                     repeat = currentBuy.IsCompleted;
-                    if (currentBuy.IsCompleted)
+                    if (currentBuy.Result.Success)
                     {
                         buyID = currentBuy.Result.Data.Id;
                         UpgradeFree();
                         Dispatcher.Invoke(() => CBid.Content = price.ToString(priceDecimal == 0 ? "N1" : "N" + priceDecimal) + " " + assetTrade + "/" + coinTrade);
                         Dispatcher.Invoke(() => Quantity.Content = amount + " " + assetTrade);
                     }
-                    else { Dispatcher.Invoke(() => Errors.Content = currentBuy.Result.Error.Message); repeat = true; }
+                    else { Dispatcher.Invoke(() => Errors.Content = currentBuy.Result.Error.Message); buyID = 0; repeat = true; }
                 }
                 catch (Exception ex) { Dispatcher.Invoke(() => Errors.Content = ex.Message); }
             } while (!repeat);
@@ -623,7 +625,7 @@ namespace BinanceBOT
                     Task<WebCallResult<BinancePlacedOrder>> currentSell = binanceClient.SpotApi.Trading.PlaceOrderAsync(symbolTrade, OrderSide.Sell, SpotOrderType.Market, quantity: amount, orderResponseType: OrderResponseType.Full);
                     while (!currentSell.IsCompleted && !currentSell.IsFaulted) { Wait(500); }
                     repeat = currentSell.IsCompleted;
-                    if (currentSell.IsCompleted)
+                    if (currentSell.Result.Success)
                     {
                         string zap = currentSell.Result.Data.CreateTime.ToUniversalTime().ToShortDateString() + " " + currentSell.Result.Data.CreateTime.ToUniversalTime().ToShortTimeString() + ":; Sell:;" + currentSell.Result.Data.Symbol + ";" + currentSell.Result.Data.QuantityFilled + ";" + currentSell.Result.Data.Price;
                         WriteSB(zap);
@@ -631,7 +633,7 @@ namespace BinanceBOT
                         UpgradeFree();
                         Dispatcher.Invoke(() => CBid.Content = price.ToString(priceDecimal == 0 ? "N1" : "N" + priceDecimal) + " " + assetTrade + "/" + coinTrade);
                         Dispatcher.Invoke(() => Quantity.Content = amount + " " + assetTrade);
-                        return (currentSell.Result.Data.Price);
+                        return (currentSell.Result.Data.Price != 0 ? currentSell.Result.Data.Price : price);
                     }
                     else { Dispatcher.Invoke(() => Errors.Content = currentSell.Result.Error.Message); }
                 }
@@ -649,7 +651,7 @@ namespace BinanceBOT
                     Task<WebCallResult<BinancePlacedOrder>> currentBuy = binanceClient.SpotApi.Trading.PlaceOrderAsync(symbolTrade, OrderSide.Buy, SpotOrderType.Market, quantity: amount, orderResponseType: OrderResponseType.Full);
                     while (!currentBuy.IsCompleted && !currentBuy.IsFaulted) { Wait(500); }
                     repeat = currentBuy.IsCompleted;
-                    if (currentBuy.IsCompleted)
+                    if (currentBuy.Result.Success)
                     {
                         string zap = currentBuy.Result.Data.CreateTime.ToUniversalTime().ToShortDateString() + " " + currentBuy.Result.Data.CreateTime.ToUniversalTime().ToShortTimeString() + ":; Buy:;" + currentBuy.Result.Data.Symbol + ";" + currentBuy.Result.Data.QuantityFilled + ";" + currentBuy.Result.Data.Price;
                         WriteSB(zap);
@@ -657,7 +659,7 @@ namespace BinanceBOT
                         UpgradeFree();
                         Dispatcher.Invoke(() => CBid.Content = price.ToString(priceDecimal == 0 ? "N1" : "N" + priceDecimal) + " " + assetTrade + "/" + coinTrade);
                         Dispatcher.Invoke(() => Quantity.Content = amount + " " + assetTrade);
-                        return (currentBuy.Result.Data.Price);
+                        return (currentBuy.Result.Data.Price != 0 ? currentBuy.Result.Data.Price : price);
                     }
                     else { Dispatcher.Invoke(() => Errors.Content = currentBuy.Result.Error.Message); }
                 }
@@ -686,11 +688,11 @@ namespace BinanceBOT
                 {
                     binancebalance = binanceClient.SpotApi.Account.GetAccountInfoAsync(59999);
                     while (!binancebalance.IsCompleted && !binancebalance.IsFaulted) { Wait(500); }
-                    if (!binancebalance.IsCompleted) { Dispatcher.Invoke(() => Errors.Content = binancebalance.Result.Error.Message); }
+                    if (!binancebalance.Result.Success) { Dispatcher.Invoke(() => Errors.Content = binancebalance.Result.Error.Message); }
                 }
                 catch (Exception ex) { Dispatcher.Invoke(() => Errors.Content = ex.Message); }
                 Wait(3000);
-            } while (!binancebalance.IsCompleted);
+            } while (!binancebalance.Result.Success);
             int n = binancebalance.Result.Data.Balances.Count();
             BinanceBalance[] balance = new BinanceBalance[n];
             balance = binancebalance.Result.Data.Balances.ToArray();
@@ -784,6 +786,7 @@ namespace BinanceBOT
                     if (args.Length > 1) ARG = args[1].ToLower();
                     if (ARG == "/a" || !trade)
                     {
+                        if (trade) autmatStartRun = true;
                         LoadCCL_Click(default, default);
                         string wsa = Path.Combine(pathAppData, "WSA.txt");
                         using (StreamReader file = new(wsa))
@@ -813,7 +816,6 @@ namespace BinanceBOT
                         if (trade)
                         {
                             Trade_Click(default, default);
-                            autmatStartRun = true;
                         }
                     }
                 }
