@@ -1,7 +1,7 @@
 namespace BinanceBOT
 {
     /// <summary>
-    /// Interaction logic for Window1.xaml
+    /// Interaction logic for APIWindow.xaml
     /// </summary>
     public partial class Window1 : System.Windows.Window
     {
