@@ -106,7 +106,7 @@ namespace BinanceBOT
 
         private void ExistPathBinanceBOT2()
         {
-            pathAppData = Environment.GetEnvironmentVariable("LOCALAPPDATA").ToString();
+            pathAppData = Environment.GetEnvironmentVariable("LOCALAPPDATA");
             pathAppData = Path.Combine(pathAppData, "BBOT2");
             if (!Directory.Exists(pathAppData))
             {
@@ -200,10 +200,8 @@ namespace BinanceBOT
             if (!pair.IsCompleted) { Dispatcher.Invoke(() => Errors.Content = pair.Result.Error.Message); return; }
             int x = pair.Result.Data.Symbols.Count();
 
-            BinanceBalance[] balanceF = new BinanceBalance[n];
-            balanceF = binancebalance.Result.Data.Balances.ToArray();
-            BinanceBalance[] balanceST = new BinanceBalance[n];
-            balanceST = binancebalance.Result.Data.Balances.ToArray();
+            BinanceBalance[] balanceF = binancebalance.Result.Data.Balances.ToArray();
+            BinanceBalance[] balanceST = binancebalance.Result.Data.Balances.ToArray();
             Array.Sort(balanceST, delegate (BinanceBalance user1, BinanceBalance user2) { return user1.Asset.CompareTo(user2.Asset); });
             Array.Sort(balanceF, delegate (BinanceBalance user1, BinanceBalance user2) { return user2.Total.CompareTo(user1.Total); });
             int j = 0;
@@ -694,8 +692,7 @@ namespace BinanceBOT
                 Wait(3000);
             } while (!binancebalance.Result.Success);
             int n = binancebalance.Result.Data.Balances.Count();
-            BinanceBalance[] balance = new BinanceBalance[n];
-            balance = binancebalance.Result.Data.Balances.ToArray();
+            BinanceBalance[] balance = binancebalance.Result.Data.Balances.ToArray();
             for (int i = 0; i < n; i++)
             {
                 if (balance[i].Asset == assetTrade)
@@ -788,8 +785,7 @@ namespace BinanceBOT
                     {
                         if (trade) autmatStartRun = true;
                         LoadCCL_Click(default, default);
-                        string wsa = Path.Combine(pathAppData, "WSA.txt");
-                        using (StreamReader file = new(wsa))
+                        using (StreamReader file = new(WSApath))
                         {
                             Asset.SelectedValue = file.ReadLine(); Coin.SelectedValue = file.ReadLine();
                             AssetF.Content = file.ReadLine(); CoinF.Content = file.ReadLine();
@@ -838,7 +834,7 @@ namespace BinanceBOT
 
         public static void SetOnStartup(bool run)
         {
-            if (run) rkApp.SetValue("Binance BOT 2", args[0].ToString() + " /a");
+            if (run) rkApp.SetValue("Binance BOT 2", args[0] + " /a");
             else rkApp.DeleteValue("Binance BOT 2", false);
         }
 
@@ -851,7 +847,7 @@ namespace BinanceBOT
         {
             object value = rkApp.GetValue("Binance BOT 2");
             if (value == null) return false; 
-            else { if (!File.Exists(rkApp.GetValue("Binance BOT 2").ToString())) rkApp.SetValue("Binance BOT 2", args[0].ToString() + " /a"); return true; }
+            else { if (!File.Exists(rkApp.GetValue("Binance BOT 2").ToString())) rkApp.SetValue("Binance BOT 2", args[0] + " /a"); return true; }
         }
 
         private void LLS_Click(object sender, RoutedEventArgs e)

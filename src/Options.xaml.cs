@@ -46,7 +46,7 @@ namespace BinanceBOT
         {
             if (Current != null)
             {
-                Recommended.Content = RoundDown((min * (decimal)1.15), assetDecimal).ToString();
+                Recommended.Content = RoundDown((min * 1.15m), assetDecimal).ToString();
                 Current.Content = RoundDown(vol * (decimal)AmountOfTotalToTrade.Value, assetDecimal).ToString();
             }
         }
@@ -65,7 +65,7 @@ namespace BinanceBOT
             RepeatTime.Value = repeatTime;
             PriceChancheToTrade.Value = priceChancheToTrade;
             AmountOfTotalToTrade.Value = amountOfTotalToTrade;
-            ReCharge.Value = (double)reCharge;
+            ReCharge.Value = reCharge;
 
             Minimum_Asset.Content = ass;
             Minimum.Content = RoundDown(min, assetDecimal).ToString();
@@ -78,7 +78,7 @@ namespace BinanceBOT
                 AmountOfTotalToTrade.Minimum = 0;
             }
             Recommended_Asset.Content = ass;
-            Recommended.Content = RoundDown((min * (decimal)1.15), assetDecimal).ToString();
+            Recommended.Content = RoundDown((min * 1.15m), assetDecimal).ToString();
             Current_Asset.Content = ass;
             Current.Content = RoundDown(vol * (decimal)AmountOfTotalToTrade.Value, assetDecimal).ToString();
             SetAskAndBid();
