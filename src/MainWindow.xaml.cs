@@ -131,9 +131,9 @@ namespace BinanceBOT
             Decimal();
 
             decimal
-                k = RoundDown((amountPF + coinP / actualPrice.Result.Data.BestAskPrice), assetDecimal),
-                kesk = RoundDown((minNotional / actualPrice.Result.Data.BestAskPrice), assetDecimal);
-            Options options = new(assetTrade, k, kesk, actualPrice.Result.Data.BestAskPrice);
+                volume = RoundDown((amountPF + coinP / actualPrice.Result.Data.BestAskPrice), assetDecimal),
+                minimum = RoundDown((minNotional / actualPrice.Result.Data.BestAskPrice), assetDecimal);
+            Options options = new(assetTrade, volume, minimum, actualPrice.Result.Data.BestAskPrice);
             options.ShowDialog();
             if (!run)
             {
@@ -235,7 +235,7 @@ namespace BinanceBOT
                 cclrun = true;
                 Symbol.Content = ""; Trade.IsEnabled = false;
                 Options.IsEnabled = false;
-                string tz;
+                string baseAsset;
                 for (int i = 0; i < balance.Length; i++)
                 {
                     if (Asset.SelectedValue.ToString() == balance[i].Asset)
@@ -250,8 +250,8 @@ namespace BinanceBOT
                 Coin.Items.Clear();
                 for (int i = 0; i < pair.Result.Data.Symbols.Count(); i++)
                 {
-                    tz = pair.Result.Data.Symbols.ElementAt(i).BaseAsset;
-                    if (tz == Asset.SelectedValue.ToString())
+                    baseAsset = pair.Result.Data.Symbols.ElementAt(i).BaseAsset;
+                    if (baseAsset == Asset.SelectedValue.ToString())
                     {
                         if (pair.Result.Data.Symbols.ElementAt(i).Status == SymbolStatus.Trading)
                             Coin.Items.Add(pair.Result.Data.Symbols.ElementAt(i).QuoteAsset);
